@@ -17,7 +17,7 @@ internal static class ServiceCoreServiceCollectionExtensions
     {
         _ = services.Configure<JsonOptions>(options =>
         {
-            _ = options.JsonSerializerOptions.ConfigureForCoreModels();
+            options.JsonSerializerOptions.ConfigureForCoreModels();
 
             if (isDevelopment)
             {
