@@ -40,6 +40,7 @@ public static class SecurityServiceCollectionExtensions
             // OauthApplicationsRepository takes the existing repository as its inner instance.
             // Intercepting therefore keeps the host's implementation and adds client ids on top.
             s.TryIntercept<ISynchronizedApplicationsRepository, OauthApplicationsRepository>();
+            s.TryIntercept<EPiServer.Security.SecurityEntityProvider, OauthSecurityEntityProvider>();
             s.AddTokenServices();
         });
         return builder;

@@ -7,6 +7,7 @@
  */
 using System;
 using System.Net.Http;
+using EPiServer.Extensions.Internal;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Builder;
 using Microsoft.AspNetCore.Hosting.Server;
@@ -87,6 +88,8 @@ sealed class IsolatedApiHost : IStartupFilter
 			o.ModelMetadataDetailsProviders.Add(new ModelBinding.AcceptResourceModelMetadataProvider());
 			o.ModelMetadataDetailsProviders.Add(new ModelBinding.SkipValidationModelMetadataProvider());
 		});
+
+		services.Intercept<Microsoft.AspNetCore.Mvc.ModelBinding.Validation.IObjectModelValidator>(ModelBinding.Validation.ObjectValidatorDecorator.Instance);
 
 		services.ConfigureJsonOptions(context.HostingEnvironment.IsDevelopment());
 		services.ConfigureRouteOptions();
