@@ -75,15 +75,14 @@ internal sealed class ModelValidator
         results = new();
         // Each top-level call starts with an empty visited set, so objects seen in an earlier call
         // are validated again.
-        return TryValidateRecursive(model, results, [], modelValidationContext);
+        return TryValidateRecursive(model, results, new(ReferenceEqualityComparer.Instance), modelValidationContext);
     }
 
     private bool TryValidateRecursive(object model, List<ErrorDetail> results, HashSet<object> visited, ModelValidationContext? modelValidationContext = default)
     {
         // An object reached a second time, through a cycle or a shared reference, counts as valid
-        // and adds no errors. Its errors therefore appear only under the first path. The set uses
-        // the object's own equality, so distinct objects that compare equal are also treated as
-        // already seen.
+        // and adds no errors. Its errors therefore appear only under the first path. The set
+        // compares references, so distinct objects that compare equal are each validated.
         if (!visited.Add(model))
         {
             return true;
@@ -92,6 +91,11 @@ internal sealed class ModelValidator
         // A failure here does not stop the walk, so errors from both this object and its children
         // are collected.
         bool result = TryValidateProperties(model, results, modelValidationContext);
+
+        // Nested objects are validated without the member prefix, which goes in front of their
+        // whole path instead.
+        string memberPrefix = modelValidationContext?.MemberPrefix is { Length: > 0 } prefixText ? prefixText.TrimEnd('.') + "." : string.Empty;
+        var nestedContext = modelValidationContext is { } context ? context with { MemberPrefix = string.Empty } : modelValidationContext;
 
         foreach (var property in model.GetType()
                      .GetProperties()
@@ -130,9 +134,9 @@ internal sealed class ModelValidator
                     var itemResults = new List<ErrorDetail>();
                     // A separate list per item lets the prefix be applied to that item's errors
                     // only.
-                    if (!TryValidateRecursive(item, itemResults, visited, modelValidationContext))
+                    if (!TryValidateRecursive(item, itemResults, visited, nestedContext))
                     {
-                        string prefix = $"{property.Name}.{kvp.Key}";
+                        string prefix = $"{memberPrefix}{property.Name}.{kvp.Key}";
                         results.AddRange(itemResults.Select(v => v.WithPrefix(prefix)));
                         result = false;
                     }
@@ -151,9 +155,9 @@ internal sealed class ModelValidator
                     if (item is not null && !_nonRecursiveTypes.Contains(item.GetType()))
                     {
                         var itemResults = new List<ErrorDetail>();
-                        if (!TryValidateRecursive(item, itemResults, visited, modelValidationContext))
+                        if (!TryValidateRecursive(item, itemResults, visited, nestedContext))
                         {
-                            string prefix = $"{property.Name}[{index}]";
+                            string prefix = $"{memberPrefix}{property.Name}[{index}]";
                             results.AddRange(itemResults.Select(v => v.WithPrefix(prefix)));
                             result = false;
                         }
@@ -167,9 +171,9 @@ internal sealed class ModelValidator
 
             // A plain nested object is prefixed with the property name alone.
             var valueResults = new List<ErrorDetail>();
-            if (!TryValidateRecursive(value, valueResults, visited, modelValidationContext))
+            if (!TryValidateRecursive(value, valueResults, visited, nestedContext))
             {
-                results.AddRange(valueResults.Select(v => v.WithPrefix(property.Name)));
+                results.AddRange(valueResults.Select(v => v.WithPrefix(memberPrefix + property.Name)));
                 result = false;
             }
         }
@@ -189,8 +193,7 @@ internal sealed class ModelValidator
         var validationResults = new List<ValidationResult>();
         // validateAllProperties makes every attribute on every property run, not only Required.
         bool result = Validator.TryValidateObject(obj, context, validationResults, validateAllProperties: true);
-        // The same MemberPrefix is applied at every nested level as well, before the caller adds
-        // its property path.
+        // Nested levels get an empty MemberPrefix; their caller puts it in front of their path.
         results.AddRange(ToErrors(validationResults, modelValidationContext?.MemberPrefix ?? string.Empty));
         return result;
     }
@@ -237,18 +240,15 @@ internal sealed class ModelValidator
             }
 
             // A result with no member names is attributed to the prefix itself, so a class-level
-            // error under prefix "Body" gets the field "Body". Without a prefix, no entry is
-            // added, but the returned boolean still reports failure.
+            // error under prefix "Body" gets the field "Body". Without a prefix, the entry has no
+            // field.
             if (!validationResult.MemberNames.Any())
             {
-                if (memberPrefix.Length > 0)
+                errors.Add(new ErrorDetail
                 {
-                    errors.Add(new ErrorDetail
-                    {
-                        Detail = validationResult.ErrorMessage,
-                        Field = memberPrefix.TrimEnd('.')
-                    });
-                }
+                    Detail = validationResult.ErrorMessage,
+                    Field = memberPrefix.Length > 0 ? memberPrefix.TrimEnd('.') : null
+                });
 
                 continue;
             }

@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using EPiServer.Cms.FeatureManagement;
 namespace Dalnonix.Cms.Service.V1.FeatureManagement;
 /// <summary>
 /// This middleware is added as early as possible in the middleware pipeline to intercept all experimental endpoints and return a 404 if they are not enabled.
@@ -12,7 +13,7 @@ internal sealed class ExperimentalApiMiddleware
 
     public ExperimentalApiMiddleware(RequestDelegate next) => _next = next;
 
-    public async Task Invoke(HttpContext context)
+    public async Task Invoke(HttpContext context, IFeatureEvaluator featureEvaluator)
     {
         var ep = context.GetEndpoint();
         if (ep is null)
@@ -20,8 +21,9 @@ internal sealed class ExperimentalApiMiddleware
             await _next(context);
             return;
         }
-        // only for endpoints that are marked experimental
-        if (ep.Metadata.GetMetadata<ExperimentalApiAttribute>() is null)
+        // only for endpoints that are marked experimental and whose feature is off
+        var experimental = ep.Metadata.GetMetadata<ExperimentalApiAttribute>();
+        if (experimental is null || featureEvaluator.IsEnabled(experimental.Feature))
         {
             await _next(context);
             return;

@@ -29,6 +29,8 @@ public readonly record struct ErrorDetail
         new()
         {
             Detail = Detail,
-            Field = Field == null ? null : prefix + "." + Field
+            Field = Field == null ? null : prefix + "." + Field,
+            Resource = Resource,
+            Code = Code
         };
 }
