@@ -94,7 +94,7 @@ internal sealed class ModelValidator
 
         // Nested objects are validated without the member prefix, which goes in front of their
         // whole path instead.
-        string memberPrefix = modelValidationContext?.MemberPrefix is { Length: > 0 } prefixText ? prefixText.TrimEnd('.') + "." : string.Empty;
+        string memberPrefix = ToPathPrefix(modelValidationContext?.MemberPrefix);
         var nestedContext = modelValidationContext is { } context ? context with { MemberPrefix = string.Empty } : modelValidationContext;
 
         foreach (var property in model.GetType()
@@ -226,11 +226,7 @@ internal sealed class ModelValidator
     {
         var errors = new List<ErrorDetail>();
 
-        // For example, "Body" becomes "Body." so that member names join into "Body.Title".
-        if (memberPrefix.Length > 0 && !memberPrefix.EndsWith('.'))
-        {
-            memberPrefix += ".";
-        }
+        memberPrefix = ToPathPrefix(memberPrefix);
 
         foreach (var validationResult in results)
         {
@@ -263,6 +259,13 @@ internal sealed class ModelValidator
 
         return errors;
     }
+
+    /// <summary>
+    /// For example, "Body" becomes "Body." so that member names join into "Body.Title". A null or
+    /// empty prefix becomes empty.
+    /// </summary>
+    private static string ToPathPrefix(string? memberPrefix) =>
+        string.IsNullOrEmpty(memberPrefix) || memberPrefix.EndsWith('.') ? memberPrefix ?? string.Empty : memberPrefix + ".";
 
     /// <summary>
     /// Static shortcuts that use the shared instance with only the default non-recursive types.
