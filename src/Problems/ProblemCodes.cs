@@ -1,28 +1,32 @@
 /*
- * Adds a nested Cmp group of problem codes to the partial ProblemCodes class. Every value is the
- * same text as its constant name, so a code read from a response maps straight back to its
- * identifier.
+ * Holds the top-level codes of the partial ProblemCodes class, whose other parts add nested
+ * groups. Each value equals its constant name, so codes read the same in responses and in code.
  */
 namespace Dalnonix.Cms.Service.V1.Problems;
 
 internal static partial class ProblemCodes
 {
-    public static class Cmp
+    public const string NotFound = "NotFound";
+    public const string InvalidModel = "InvalidModel";
+    public const string UnsupportedContentType = "UnsupportedContentType";
+    public const string UnsupportedMediaContent = "UnsupportedMediaContent";
+    public const string RestrictedResource = "RestrictedResource";
+    public const string InvalidOperation = "InvalidOperation";
+    public const string OutdatedResource = "OutdatedResource";
+    public const string ConflictingResource = "ConflictingResource";
+    public const string DependencyConflict = "DependencyConflict";
+    public const string BreakingChanges = "BreakingChanges";
+    public const string ServiceCommunication = "ServiceCommunication";
+    public const string InvalidHeaderValue = "InvalidHeaderValue";
+}
+
+internal static partial class ProblemCodes
+{
+    /// <summary>
+    /// A second partial part in this same file adds the Packaging group.
+    /// </summary>
+    public static class Packaging
     {
-        public const string ContentLocaleExists = "ContentLocaleExists";
-        public const string ContentKeyConflict = "ContentKeyConflict";
-        public const string BindingAmbiguous = "BindingAmbiguous";
-
-        public const string NotApplicable = "NotApplicable";
-        public const string BlueprintNotFound = "BlueprintNotFound";
-        public const string BindingNotFound = "BindingNotFound";
-
-        public const string SourceNotFound = "SourceNotFound";
-        public const string InvalidSource = "InvalidSource";
-        public const string SourceTypeMismatch = "SourceTypeMismatch";
-
-        public const string ContentTypeNotAllowed = "ContentTypeNotAllowed";
-        public const string InvalidProperty = "InvalidProperty";
-        public const string ValidationFailed = "ValidationFailed";
+        public const string UnsupportedPackageType = "UnsupportedPackageType";
     }
 }
