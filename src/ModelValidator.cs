@@ -59,14 +59,12 @@ internal sealed class ModelValidator
     {
         if (!TryValidateModel(model, out var results, modelValidationContext))
         {
-            var fatalException = new InvalidModelException(
+            throw new InvalidModelException(
                 results.Count == 1 ? results[0].Detail : GenericExceptionMessage)
             {
                 Model = model,
                 Errors = results
             };
-
-            throw fatalException;
         }
     }
 

@@ -42,7 +42,7 @@ internal sealed class OauthSecurityEntityProvider : SecurityEntityProvider
     {
         // This overload asks for every row from index 0, so its system claim type searches always
         // get the client entities added.
-        return (await SearchAsync(partOfValue, claimType, 0, int.MaxValue)).Item1;
+        return (await SearchAsync(partOfValue, claimType, 0, int.MaxValue)).entities;
     }
 
     /// <inheritdoc/>

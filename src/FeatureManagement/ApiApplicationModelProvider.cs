@@ -10,9 +10,9 @@ internal sealed class ApiApplicationModelProvider : IApplicationModelProvider
     {
         foreach (var controller in context.Result.Controllers)
         {
-            if ((controller.Selectors.Count > 1))
+            if (controller.Selectors.Count > 1)
             {
-                throw new System.NotSupportedException($"Does not support multiple routes at the controller level (yet).");
+                throw new System.NotSupportedException("Does not support multiple routes at the controller level (yet).");
             }
 
             foreach (var convention in ControllerModelConventions)

@@ -50,12 +50,9 @@ internal sealed class ExperimentalRouteConvention : IControllerModelConvention
 
         foreach (var action in controller.Actions)
         {
-            var arm = singleRoute.AttributeRouteModel;
-
             foreach (var selector in action.Selectors)
             {
-                var asm = selector.AttributeRouteModel;
-                var fullRouteModel = AttributeRouteModel.CombineAttributeRouteModel(arm, asm);
+                var fullRouteModel = AttributeRouteModel.CombineAttributeRouteModel(singleRoute.AttributeRouteModel, selector.AttributeRouteModel);
                 selector.AttributeRouteModel = IsExperimentalAction(action)
                     ? AttributeRouteModel.CombineAttributeRouteModel(_baseRouteModel, fullRouteModel) // Intended to actions that override base-route.
                     : fullRouteModel;

@@ -45,9 +45,9 @@ internal static partial class InvalidModelStateErrorProcessor
     {
         // Keys are copied to a list first because the loop adds and removes entries, which would
         // break enumeration of the live key collection.
-        var publicErrorKeys = modelState.Keys.Where(e => e.StartsWith('$')).ToList();
+        var rootErrorKeys = modelState.Keys.Where(e => e.StartsWith('$')).ToList();
 
-        foreach (var key in publicErrorKeys)
+        foreach (var key in rootErrorKeys)
         {
             var entry = modelState[key];
             var normalizedKey = NormalizeErrorKey(key);
@@ -91,14 +91,14 @@ internal static partial class InvalidModelStateErrorProcessor
             return "The value did not match the expected type.";
         }
 
-        var modelNotMatchingStruct = ModelNotMatchingPattern().Match(error);
-        if (modelNotMatchingStruct.Success)
+        var modelNotMatching = ModelNotMatchingPattern().Match(error);
+        if (modelNotMatching.Success)
         {
             // Group 1 is the JSON property name and group 2 the full type name, shortened below;
             // e.g. property 'colour' on 'Dalnonix.Cms.Item' reads "The field 'colour' does not
             // exist on type 'Item'."
-            return $"The field '{modelNotMatchingStruct.Groups[1].Value}' does not " +
-                $"exist on type '{GetReadableType(modelNotMatchingStruct.Groups[2].Value)}'.";
+            return $"The field '{modelNotMatching.Groups[1].Value}' does not " +
+                $"exist on type '{GetReadableType(modelNotMatching.Groups[2].Value)}'.";
         }
 
         var nullNotAllowed = NullNotAllowedPattern().Match(error);

@@ -22,9 +22,9 @@ internal static class ValidationExceptionExtensions
         // compare by message alone.
         var seenErrors = new HashSet<string>();
 
-        foreach (var data in exception.Data.Keys)
+        foreach (var dataKey in exception.Data.Keys)
         {
-            var source = exception.Data[data];
+            var source = exception.Data[dataKey];
 
             if (source is IEnumerable<ValidationError> errors)
             {
@@ -36,7 +36,7 @@ internal static class ValidationExceptionExtensions
 
                     // A Data key that isn't a string gives a null fallback, so the property name
                     // becomes empty.
-                    yield return validationError.EnsureFallbackPropertyName(data as string);
+                    yield return validationError.EnsureFallbackPropertyName(dataKey as string);
                 }
             }
             else if (source is ValidationError error)
@@ -44,7 +44,7 @@ internal static class ValidationExceptionExtensions
                 var key = error.ToKeyString();
                 if (seenErrors.Add(key))
                 {
-                    yield return error.EnsureFallbackPropertyName(data as string);
+                    yield return error.EnsureFallbackPropertyName(dataKey as string);
                 }
             }
         }

@@ -32,7 +32,7 @@ internal sealed class InvalidModelExceptionMapper : ExceptionMapper<InvalidModel
 
     private static IEnumerable<ErrorDetail> ToApiErrors(IEnumerable<ErrorDetail> errors)
     {
-        return errors.Select<ErrorDetail, ErrorDetail>(x =>
+        return errors.Select(x =>
             new ErrorDetail
             {
                 Field = string.IsNullOrEmpty(x.Field) ? null : InvalidModelStateErrorProcessor.NormalizeErrorKey(x.Field),

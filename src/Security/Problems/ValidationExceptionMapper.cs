@@ -45,7 +45,7 @@ internal sealed class ValidationExceptionMapper : ExceptionMapper<ValidationExce
         // The query is lazy and runs only when ToList is called above.
         return from error in errors
                let property = InvalidModelStateErrorProcessor.NormalizeErrorKey(error.PropertyName)
-               let erroMessage = InvalidModelStateErrorProcessor.ReplaceConversionErrorMessages(error.ErrorMessage)
-               select new ErrorDetail { Field = property, Detail = erroMessage };
+               let errorMessage = InvalidModelStateErrorProcessor.ReplaceConversionErrorMessages(error.ErrorMessage)
+               select new ErrorDetail { Field = property, Detail = errorMessage };
     }
 }
