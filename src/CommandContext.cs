@@ -46,12 +46,12 @@ internal abstract class CommandContext<T> : OperationContext
 
     public void ConflictingResource(string? detail = null)
     {
-        Problem(code: nameof(ConflictingResource), detail: detail, statusCode: 409);
+        Problem(code: nameof(ConflictingResource), detail: detail, statusCode: StatusCodes.Status409Conflict);
     }
 
     public void DependencyConflict(string detail)
     {
-        Problem(code: nameof(DependencyConflict), detail: detail, statusCode: 409);
+        Problem(code: nameof(DependencyConflict), detail: detail, statusCode: StatusCodes.Status409Conflict);
     }
 
     public virtual IActionResult ToActionResult()

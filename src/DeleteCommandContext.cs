@@ -5,6 +5,7 @@
  * otherwise they record a problem and return false on failure.
  */
 using Dalnonix.Cms.Contracts.V1;
+using Dalnonix.Cms.Service.V1.Problems;
 
 namespace Dalnonix.Cms.Service.V1;
 
@@ -35,7 +36,7 @@ internal class DeleteCommandContext<T> : CommandContext<T> where T : class, IRes
         {
             // Passes no code, so Problem clears any earlier problem code and the response carries
             // status 412 with only this detail.
-            Problem(detail: "The provided precondition did not match the current resource.", statusCode: 412);
+            Problem(detail: "The provided precondition did not match the current resource.", statusCode: StatusCodes.Status412PreconditionFailed);
             return false;
         }
 
@@ -54,13 +55,13 @@ internal class DeleteCommandContext<T> : CommandContext<T> where T : class, IRes
         // and differ only in the detail text.
         if (originable.IsSystemResource())
         {
-            Problem(code: "RestrictedResource", detail: $"The key '{Key}' refers to a system resource. System resources are read-only and cannot be deleted.", statusCode: 400);
+            Problem(code: ProblemCodes.RestrictedResource, detail: $"The key '{Key}' refers to a system resource. System resources are read-only and cannot be deleted.", statusCode: StatusCodes.Status400BadRequest);
             return false;
         }
 
         if (originable.IsServerResource())
         {
-            Problem(code: "RestrictedResource", detail: $"The key '{Key}' refers to a resource that is registered using a model deployed to the server and can only be deleted by removing this model.", statusCode: 400);
+            Problem(code: ProblemCodes.RestrictedResource, detail: $"The key '{Key}' refers to a resource that is registered using a model deployed to the server and can only be deleted by removing this model.", statusCode: StatusCodes.Status400BadRequest);
             return false;
         }
 

@@ -83,7 +83,7 @@ internal class OperationContext
         AddError(detail, field: field);
 
         // Only fills in values that are still unset, so an earlier code or status is kept.
-        ProblemCode ??= "InvalidModel";
+        ProblemCode ??= ProblemCodes.InvalidModel;
         StatusCode ??= StatusCodes.Status400BadRequest;
     }
 

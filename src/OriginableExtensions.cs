@@ -10,11 +10,11 @@ internal static class OriginableExtensions
 {
     public static bool IsServerResource(this IOriginable originable)
     {
-        return originable.Source == "_server";
+        return originable.Source == ResourceSources.Server;
     }
 
     public static bool IsSystemResource(this IOriginable originable)
     {
-        return originable.Source == "_system";
+        return originable.Source == ResourceSources.System;
     }
 }

@@ -10,6 +10,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Dalnonix.Cms.Contracts.V1;
 using Dalnonix.Cms.Service.V1.ModelBinding;
+using Dalnonix.Cms.Service.V1.Problems;
 
 namespace Dalnonix.Cms.Service.V1;
 
@@ -70,13 +71,13 @@ internal class PatchCommandContext<T> : CommandContext<T> where T : class, IReso
     {
         // Errors carry code InvalidModel. The problem code and status 400 are set only if none
         // exist, so an earlier InvalidOperation code, for example, is kept.
-        AddError($"The property '{field}' is read-only and cannot be modified.", field: field, code: "InvalidModel");
+        AddError($"The property '{field}' is read-only and cannot be modified.", field: field, code: ProblemCodes.InvalidModel);
 
-        ProblemCode ??= "InvalidModel";
+        ProblemCode ??= ProblemCodes.InvalidModel;
         StatusCode ??= StatusCodes.Status400BadRequest;
     }
 
-    public virtual void AddNotModifiableError(string field, string code = "InvalidOperation")
+    public virtual void AddNotModifiableError(string field, string code = ProblemCodes.InvalidOperation)
     {
         AddError($"The property '{field}' cannot be modified once created.", field: field, code: code);
 
@@ -111,7 +112,7 @@ internal class PatchCommandContext<T> : CommandContext<T> where T : class, IReso
         {
             // No code is passed, so any earlier problem code is cleared and the status becomes
             // 412.
-            Problem(detail: "The provided precondition did not match the current resource.", statusCode: 412);
+            Problem(detail: "The provided precondition did not match the current resource.", statusCode: StatusCodes.Status412PreconditionFailed);
             return false;
         }
 
@@ -151,13 +152,13 @@ internal class PatchCommandContext<T> : CommandContext<T> where T : class, IReso
         // RestrictedResource with status 400.
         if (originable.IsSystemResource())
         {
-            Problem(code: "RestrictedResource", detail: $"The key '{Key}' refers to a system resource. System resources are read-only and cannot be modified.", statusCode: 400);
+            Problem(code: ProblemCodes.RestrictedResource, detail: $"The key '{Key}' refers to a system resource. System resources are read-only and cannot be modified.", statusCode: StatusCodes.Status400BadRequest);
             return false;
         }
 
         if (originable.IsServerResource())
         {
-            Problem(code: "RestrictedResource", detail: $"The key '{Key}' refers to a resource that is registered using a model deployed to the server. It can only be updated by modifying that model.", statusCode: 400);
+            Problem(code: ProblemCodes.RestrictedResource, detail: $"The key '{Key}' refers to a resource that is registered using a model deployed to the server. It can only be updated by modifying that model.", statusCode: StatusCodes.Status400BadRequest);
             return false;
         }
 

@@ -16,7 +16,7 @@ internal static class ResourceKey
         const string chars = "ghijklmnop";
         // A leading digit d becomes chars[d], so '3' becomes 'j'. Leading hex letters a to f are
         // kept.
-        char c = key[0] is >= '0' and <= '9' ? chars[key[0] - 48] : key[0];
+        char c = key[0] is >= '0' and <= '9' ? chars[key[0] - '0'] : key[0];
         return $"{c}{key[1..]}";
     }
 }

@@ -12,6 +12,7 @@ using Microsoft.AspNetCore.Mvc.ModelBinding.Validation;
 using Microsoft.AspNetCore.Routing;
 using Dalnonix.Cms.Contracts.V1;
 using Dalnonix.Cms.Extensions;
+using Dalnonix.Cms.Service.V1.Authentication;
 using Dalnonix.Cms.Service.V1.Headers;
 using Dalnonix.Cms.Service.V1.ModelBinding;
 
@@ -19,7 +20,7 @@ namespace Dalnonix.Cms.Service.V1;
 
 [ApiController]
 [Route("[controller]")]
-[Authorize(Policy = "cms-admin-policy")]
+[Authorize(Policy = SecurityDefaults.CmsAdminPolicy)]
 internal abstract class StandardCrudController<T> : ControllerBase where T : class, IResource
 {
     /// <summary>
@@ -49,7 +50,7 @@ internal abstract class StandardCrudController<T> : ControllerBase where T : cla
     }
 
     [HttpPatch("{key}")]
-    [Consumes("application/merge-patch+json")]
+    [Consumes(JsonPatchModel.ContentType)]
     [ResponseChangeTrackingHeaderSupport]
     public virtual Task<IActionResult> Patch(
         string key,

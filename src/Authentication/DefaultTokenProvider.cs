@@ -35,14 +35,14 @@ internal sealed class DefaultTokenProvider : ITokenProvider
         }
         var securityToken = new SecurityTokenDescriptor
         {
-            Audience = "opti-content-api",
-            Issuer = "opti-content-api",
+            Audience = SecurityDefaults.OauthJwtAudience,
+            Issuer = SecurityDefaults.OauthJwtIssuer,
             Expires = System.DateTime.UtcNow.AddSeconds(TokenLifespanInSeconds),
             SigningCredentials = credentials,
             Subject = new ClaimsIdentity([
-                new Claim("sub", client.ClientId),
-                new Claim("name", client.ClientId),
-                new Claim("scope", "api:admin") // The only possible scope for now.
+                new Claim(SecurityDefaults.SubjectClaimType, client.ClientId),
+                new Claim(SecurityDefaults.NameClaimType, client.ClientId),
+                new Claim(SecurityDefaults.ScopeClaimType, AccessScopes.ApiAdmin) // The only possible scope for now.
             ])
         };
 

@@ -95,8 +95,8 @@ public static class SecurityServiceCollectionExtensions
                 ValidateLifetime = true,
                 ValidAudience = SecurityDefaults.OauthJwtAudience,
                 ValidIssuer = SecurityDefaults.OauthJwtIssuer,
-                NameClaimType = "name",
-                RoleClaimType = "role"
+                NameClaimType = SecurityDefaults.NameClaimType,
+                RoleClaimType = SecurityDefaults.RoleClaimType
             };
             
             // The custom retriever never uses the address. It builds the configuration from the

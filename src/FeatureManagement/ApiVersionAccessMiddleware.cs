@@ -31,7 +31,7 @@ namespace Dalnonix.Cms.Service.V1.FeatureManagement
 
         public async Task Invoke(HttpContext context)
         {
-            if (!_featureEvaluator.IsEnabled("api_v1_enabled") && _isSaasContainer.Value)
+            if (!_featureEvaluator.IsEnabled(Features.ApiV1Enabled) && _isSaasContainer.Value)
             {
                 context.Response.StatusCode = StatusCodes.Status404NotFound;
                 // Returning without calling _next ends the pipeline here, so no later middleware

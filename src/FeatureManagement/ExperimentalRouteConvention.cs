@@ -14,7 +14,7 @@ namespace Dalnonix.Cms.Service.V1.FeatureManagement;
 /// </remarks>
 internal sealed class ExperimentalRouteConvention : IControllerModelConvention
 {
-    private readonly AttributeRouteModel _baseRouteModel = new(new RouteAttribute(new PathString("/experimental").ToUriComponent()));
+    private readonly AttributeRouteModel _baseRouteModel = new(new RouteAttribute(new PathString(ServiceInfo.ExperimentalSegment).ToUriComponent()));
 
     public void Apply(ControllerModel controller)
     {

@@ -6,7 +6,7 @@ internal static class ServiceVersionApplicationBuilderExtensions
     {
         return builder.Use(async (context, next) =>
         {
-            _ = context.Response.Headers.TryAdd("cms-api-version", ServiceInfo.CombinedApiVersion);
+            _ = context.Response.Headers.TryAdd(ServiceInfo.ServiceVersionHeader, ServiceInfo.CombinedApiVersion);
 
             await next.Invoke();
         });

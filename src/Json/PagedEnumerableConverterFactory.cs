@@ -60,8 +60,8 @@ class PagedEnumerableConverterFactory : JsonConverterFactory
 			// Absent properties fall back to page 0, a page size of 100 and a total count of -1,
 			// and absent items fall back to an empty list.
 			var pageIndex = 0;
-			var pageSize = 100;
-			var totalCount = -1;
+			var pageSize = PagedEnumerable.DefaultPageSize;
+			var totalCount = PagedEnumerable.UnknownTotalCount;
 
 			while (reader.Read() && reader.TokenType != JsonTokenType.EndObject)
 			{
@@ -95,7 +95,7 @@ class PagedEnumerableConverterFactory : JsonConverterFactory
 			// -1 is the value Read uses when totalCount is absent, so it is left out here and a
 			// round trip keeps it. For example, page 2 of size 10 with -1 writes
 			// {"items":[...],"pageIndex":2,"pageSize":10}.
-			if (value.TotalCount != -1)
+			if (value.TotalCount != PagedEnumerable.UnknownTotalCount)
 				writer.WriteNumber(_totalCountName, value.TotalCount);
 
 			writer.WriteEndObject();

@@ -22,7 +22,7 @@ internal sealed class AcceptResourceModelBinder : IModelBinder
     {
         // Splits on commas and also across repeated header lines, so "a, b" and two separate
         // headers both give two values.
-        var values = bindingContext.HttpContext.Request.Headers.GetCommaSeparatedValues("cms-accept-resource");
+        var values = bindingContext.HttpContext.Request.Headers.GetCommaSeparatedValues(ServiceInfo.AcceptResourceHeader);
 
         if (values.Length == 0)
         {

@@ -18,7 +18,7 @@ internal sealed class AcceptResourceModelMetadataProvider : IBindingMetadataProv
             {
                 context.BindingMetadata.BinderType = typeof(AcceptResourceModelBinder);
                 context.BindingMetadata.BindingSource = BindingSource.Header;
-                context.BindingMetadata.BinderModelName = "cms-accept-resource";
+                context.BindingMetadata.BinderModelName = ServiceInfo.AcceptResourceHeader;
                 context.BindingMetadata.IsBindingRequired = false;
             }
     }

@@ -278,7 +278,7 @@ internal sealed class JsonPatchModelConfigurer : IPostConfigureOptions<MvcOption
 
 internal sealed class JsonPatchModelInputFormatter : TextInputFormatter
 {
-    private static readonly MediaType ApplicationMergePatchJsonMediaType = new("application/merge-patch+json");
+    private static readonly MediaType ApplicationMergePatchJsonMediaType = new(JsonPatchModel.ContentType);
 
     private readonly JsonSerializerOptions _serializerOptions;
 
@@ -288,7 +288,7 @@ internal sealed class JsonPatchModelInputFormatter : TextInputFormatter
         SupportedEncodings.Add(UTF8EncodingWithoutBOM);
         SupportedEncodings.Add(UTF16EncodingLittleEndian);
         SupportedMediaTypes.Clear();
-        SupportedMediaTypes.Add(MediaTypeHeaderValue.Parse("application/merge-patch+json"));
+        SupportedMediaTypes.Add(MediaTypeHeaderValue.Parse(JsonPatchModel.ContentType));
     }
 
     /// <summary>

@@ -29,7 +29,7 @@ internal sealed class SkipValidationModelMetadataProvider : IBindingMetadataProv
             {
                 context.BindingMetadata.BinderType = typeof(SkipValidationModelBinder);
                 context.BindingMetadata.BindingSource = BindingSource.Header;
-                context.BindingMetadata.BinderModelName = "cms-skip-validation";
+                context.BindingMetadata.BinderModelName = ServiceInfo.SkipValidationHeader;
                 // Not required, so a request without the header still binds, and the binder then
                 // supplies SkipValidation.None.
                 context.BindingMetadata.IsBindingRequired = false;
@@ -50,7 +50,7 @@ internal sealed class SkipValidationModelBinder : IModelBinder
     {
         // GetCommaSeparatedValues splits every header line at commas, so "a, b" sent on one line
         // and "a" and "b" sent on two lines give the same array.
-        string[] values = bindingContext.HttpContext.Request.Headers.GetCommaSeparatedValues("cms-skip-validation");
+        string[] values = bindingContext.HttpContext.Request.Headers.GetCommaSeparatedValues(ServiceInfo.SkipValidationHeader);
         if (values.Length == 0)
         {
             bindingContext.Result = ModelBindingResult.Success(SkipValidation.None);
@@ -63,7 +63,7 @@ internal sealed class SkipValidationModelBinder : IModelBinder
         {
             bindingContext.ModelState.TryAddModelError(
                 bindingContext.ModelName,
-                $"Invalid '{"cms-skip-validation"}' header value(s): '{string.Join("', '", error)}'.");
+                $"Invalid '{ServiceInfo.SkipValidationHeader}' header value(s): '{string.Join("', '", error)}'.");
 
             bindingContext.Result = ModelBindingResult.Failed();
             return;

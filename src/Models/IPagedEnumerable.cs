@@ -22,7 +22,7 @@ internal interface IPagedEnumerable<out T> : IEnumerable<T>
     {
         // An unknown total can't prove a single page. For example, index 0 and size 100 give true
         // for a total of 40 and false for 150.
-        if (this.TotalCount == -1)
+        if (this.TotalCount == PagedEnumerable.UnknownTotalCount)
         {
             return false;
         }

@@ -17,7 +17,7 @@ internal static class PagedEnumerableExtensions
         // the source is not walked twice.
         if (values.TryGetNonEnumeratedCount(out var itemCount) == false)
         {
-            itemCount = -1;
+            itemCount = PagedEnumerable.UnknownTotalCount;
         }
 
         return values.SlicePage<T>(pageSize, pageIndex, itemCount);

@@ -48,7 +48,7 @@ internal static class ProblemDetailsDefaults
         {
             // Example: status 400 without a code gets 'InvalidModel'; any other status passes the
             // empty string, which only removes an absent key, so nothing changes.
-            problemDetails.ProblemCode(problemDetails.Status is 400 ? "InvalidModel" : "");
+            problemDetails.ProblemCode(problemDetails.Status is StatusCodes.Status400BadRequest ? ProblemCodes.InvalidModel : "");
         }
 
         // Prefers the current Activity id and falls back to the request trace identifier; TryAdd

@@ -47,7 +47,7 @@ internal sealed class ProblemDetailsExceptionHandler : IExceptionHandler
             if (mapper.TryMapException(context)) break;
         }
 
-        httpContext.Response.Headers.TryAdd("cms-api-version", ServiceInfo.CombinedApiVersion);
+        httpContext.Response.Headers.TryAdd(ServiceInfo.ServiceVersionHeader, ServiceInfo.CombinedApiVersion);
 
         // A mapper that leaves Status null yields 500.
         httpContext.Response.StatusCode = context.ProblemDetails.Status ?? StatusCodes.Status500InternalServerError;

@@ -27,7 +27,7 @@ internal sealed class InvalidModelExceptionMapper : ExceptionMapper<InvalidModel
         };
 
         // Called after the replacement so that the code lands on the new object.
-        context.ProblemDetails.ProblemCode("InvalidModel");
+        context.ProblemDetails.ProblemCode(ProblemCodes.InvalidModel);
     }
 
     private static IEnumerable<ErrorDetail> ToApiErrors(IEnumerable<ErrorDetail> errors)

@@ -12,7 +12,7 @@ internal sealed class NotSupportedExceptionMapper : ExceptionMapper<NotSupported
     public override void MapException(ProblemDetails problem)
     {
         // if NotSupportedException is thrown when model is bound, it can safely be mapped to InvalidModel
-        problem.ProblemCode("InvalidModel");
+        problem.ProblemCode(ProblemCodes.InvalidModel);
         problem.Status = StatusCodes.Status400BadRequest;
     }
 }

@@ -13,6 +13,6 @@ internal sealed class UnsupportedContentTypeExceptionMapper : ExceptionMapper<Un
     public override void MapException(ProblemDetails problem)
     {
         problem.Status = StatusCodes.Status400BadRequest;
-        problem.ProblemCode("UnsupportedContentType");
+        problem.ProblemCode(ProblemCodes.UnsupportedContentType);
     }
 }

@@ -37,7 +37,7 @@ internal sealed class ValidationExceptionMapper : ExceptionMapper<ValidationExce
         };
 
         // Runs after the assignment so that the code is applied to the new object.
-        context.ProblemDetails.ProblemCode("InvalidModel");
+        context.ProblemDetails.ProblemCode(ProblemCodes.InvalidModel);
     }
 
     private static IEnumerable<ErrorDetail> ToModelErrorDetails(IEnumerable<EPiServer.Validation.ValidationError> errors)
