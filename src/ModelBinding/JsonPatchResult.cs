@@ -6,7 +6,7 @@ using System.Collections.Immutable;
 namespace Dalnonix.Cms.Service.V1.ModelBinding;
 
 /// <summary>
-/// The result of <see cref="IPatchResultApplier"/>.
+/// The result of <see cref="JsonPatchModel{TModel}.ApplyTo(ref TModel)"/>.
 /// </summary>
 /// <param name="PatchedPaths">The paths of all changed properties.</param>
 internal sealed record JsonPatchResult(IReadOnlySet<string> PatchedPaths)
